@@ -1,10 +1,4 @@
-using System.Windows.Forms;
-using IXVEVO.SC.Common.ScExceptions;
-using IXVEVO.SC.Common.ScWizardCommon;
-using IXVEVO.OCA.Common;
 using IXVEVO.PDUObjects;
-using IXVEVO.ScCommon.WinForms;
-using IXVEVO.ScCommon;
 
 namespace IXVEVO.PDUObjects.CSI
 {
