@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using HP.CommonTools.CSI;
+using HP.CommonTypes.CSI;
 using HP.InstallConfig.CSI;
 
 namespace IXVEVO.PDUObjects.CSI.Tests
@@ -41,6 +42,34 @@ namespace IXVEVO.PDUObjects.CSI.Tests
             return pdu;
         }
 
+        /// <summary>
+        /// Runs the actions as the install actions of the engine's only PDU.
+        /// </summary>
+        protected ReturnStatusType Install(params PDUEngineActionItem[] actions)
+        {
+            m_engine.PDUList = null;
+            AddPdu().InstallActions.AddRange(actions);
+            return m_engine.Install(m_engine.PrinterPort, true);
+        }
+
+        protected static PDUEngineActionItem Test(string status)
+        {
+            return new PDUEngineActionItem { ActionType = PDUEngineActionType.Test, TestCommand = status };
+        }
+
+        /// <summary>
+        /// Makes the file in this test's folder and an action that copies it into its out folder.
+        /// </summary>
+        protected PDUEngineActionItem CopyAction(string name)
+        {
+            return new PDUEngineActionItem { ActionType = PDUEngineActionType.CopyFiles, CopyFilesSourceFile = MakeFile(name), CopyFilesToFile = Path.Combine(m_dir, "out", name) };
+        }
+
+        protected bool IsCopied(string name)
+        {
+            return File.Exists(Path.Combine(m_dir, "out", name));
+        }
+
         protected string MakeFile(string name)
         {
             string path = Path.Combine(m_dir, name);
@@ -48,7 +77,7 @@ namespace IXVEVO.PDUObjects.CSI.Tests
             return path;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(m_dir, true);
         }
