@@ -207,7 +207,7 @@ namespace IXVEVO.PDUObjects.CSI
                                     {
                                         m_logger.LogInfo("Error encountered processing Prepare-to-Install action in Critical PDU.", HP.CommonTools.CSI.LogCat.PDUSWInstallEngine);
                                         m_logger.LogInfo("FailError being returned immediately.", HP.CommonTools.CSI.LogCat.PDUSWInstallEngine);
-                                        break;  // leave the PDU loop
+                                        return returnValue;
                                     }
                                     m_logger.LogInfo("Error encountered processing Prepare-to-Install action in Non-Critical PDU.", HP.CommonTools.CSI.LogCat.PDUSWInstallEngine);
                                     m_logger.LogInfo("FailWarning will being returned after other actions have finished.", HP.CommonTools.CSI.LogCat.PDUSWInstallEngine);
@@ -228,7 +228,8 @@ namespace IXVEVO.PDUObjects.CSI
                 returnValue = ReturnStatusType.FinishedFailError;
             }
             // A non-critical error replaces every other result, including FailError from a later
-            // exception, so the phase reports FinishedWarning.
+            // exception, so the phase reports FinishedWarning. A critical PDU's FailError has
+            // already been returned.
             if (encounteredNonCriticalError)
                 returnValue = ReturnStatusType.FinishedWarning;
             m_logger.LogInfo("Returning: " + returnValue, HP.CommonTools.CSI.LogCat.PDUSWInstallEngine);

@@ -116,6 +116,8 @@ namespace IXVEVO.PDUObjects.CSI.Tests
             failing.IsCritical = false;
             Assert.Equal(FinishedWarning, m_engine.PrepareToInstall());
             Assert.True(IsCopied("later.txt"));
+            AddPdu().PrepareToInstallActions.Add(Test("FinishedFailError"));
+            Assert.Equal(FinishedFailError, m_engine.PrepareToInstall());
         }
 
         [Fact]
