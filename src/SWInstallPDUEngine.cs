@@ -1151,8 +1151,7 @@ namespace IXVEVO.PDUObjects.CSI
                 // success. Reboot also gives success, but it sets m_isRebootNeeded so
                 // IsRebootNeeded reports it to the caller. Fail gives FailError. Any other value
                 // keeps the FailError that returnValue started with.
-                MSIReturnStatusType tmpMSIReturnStatus = m_msiExecWrapper.MSIExecAction(path, command, testReturnErrorCodeValue);
-                switch (tmpMSIReturnStatus)
+                switch (m_msiExecWrapper.MSIExecAction(path, command, testReturnErrorCodeValue))
                 {
                     case MSIReturnStatusType.Success:
                         returnValue = ReturnStatusType.FinishedSuccess;
@@ -1299,8 +1298,7 @@ namespace IXVEVO.PDUObjects.CSI
             {
                 case ShortcutDestinationType.Startup:
                     {
-                        string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
-                        return folderPath;
+                        return Environment.GetFolderPath(Environment.SpecialFolder.Startup);
                     }
 
                 case ShortcutDestinationType.HP:
@@ -1315,8 +1313,7 @@ namespace IXVEVO.PDUObjects.CSI
                         {
                             // This yields Programs\IXVEVO\<ProgramGroupTitle>, the same folder
                             // that Uninstall tries to remove when it is empty.
-                            string folderPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HP"), m_installerConfig.ProductInfo.ProgramGroupTitle);
-                            return folderPath;
+                            return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HP"), m_installerConfig.ProductInfo.ProgramGroupTitle);
                         }
                         catch (Exception ex)
                         {
@@ -1329,8 +1326,7 @@ namespace IXVEVO.PDUObjects.CSI
                     {
                         try
                         {
-                            string folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HP");
-                            return folderPath;
+                            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "HP");
                         }
                         catch (Exception ex)
                         {
@@ -1340,8 +1336,7 @@ namespace IXVEVO.PDUObjects.CSI
                     }
 
                 case ShortcutDestinationType.Desktop: {
-                        string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                        return folderPath;
+                        return Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     }
 
                 default:
