@@ -1,5 +1,3 @@
-using IXVEVO.PDUObjects;
-
 namespace IXVEVO.PDUObjects.CSI
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using HP.CommonTypes.CSI;
-using IXVEVO.PDUObjects.CSI;
 using HP.CommonTools.CSI;
 using HP.InstallConfig.CSI;
 using System.Collections.Generic;
